@@ -510,11 +510,11 @@ namespace EasyTabParts
 
                 if (Page.Request.Url.ToString().IndexOf(pageUrl) >= 0)
                 {
-                    cell.CssClass = "ms-tabselected";
+                    cell.CssClass = selectedTabCss;
                 }
                 else
                 {
-                    cell.CssClass = defaultUnselectedTabCss;
+                    cell.CssClass = unselectedTabCss;
                 }
 
 			}

@@ -5,7 +5,6 @@ namespace Microsoft.SharePoint.WebPartPages.Communication
 {
 	public enum ConnectionRunAt
 	{
-		None = 0,
 		Server = 1
 	}
 

@@ -8,7 +8,6 @@ namespace Microsoft.SharePoint
 {
 	public enum SPBaseType
 	{
-		GenericList = 0,
 		DocumentLibrary = 1
 	}
 

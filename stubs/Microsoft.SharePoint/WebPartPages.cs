@@ -9,7 +9,6 @@ namespace Microsoft.SharePoint.WebPartPages
 {
 	public enum Storage
 	{
-		None = 0,
 		Personal = 1,
 		Shared = 2
 	}

@@ -2,7 +2,6 @@
 // page holding a PageBrowser and its tool pane, posts the tool pane's values, connects a cell
 // provider and prints the page's HTML.
 using System;
-using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
 using System.Web;
@@ -103,7 +102,6 @@ namespace EasyTabParts.Example
 		static void PostToolPane(ToolPane pane, string[] args, int next)
 		{
 			NameValueCollection posted = new NameValueCollection();
-			ArrayList fields = new ArrayList();
 			foreach (Control toolPart in pane.Controls)
 			{
 				// FindControl builds the tool part's fields, as it does for a postback
@@ -116,14 +114,10 @@ namespace EasyTabParts.Example
 						{
 							posted[field.UniqueID] = args[next];
 						}
-						fields.Add(field);
+						((IPostBackDataHandler) field).LoadPostData(field.UniqueID, posted);
 						next++;
 					}
 				}
-			}
-			foreach (Control field in fields)
-			{
-				((IPostBackDataHandler) field).LoadPostData(field.UniqueID, posted);
 			}
 			foreach (ToolPart toolPart in pane.Controls)
 			{

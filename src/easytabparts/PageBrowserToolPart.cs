@@ -104,6 +104,11 @@ namespace EasyTabParts
 							string docLibTitle = docLib.Title;
 							ListItem docLibItem = new ListItem(docLibTitle, docLibTitle);
 							docLibSelector.Items.Add(docLibItem);
+							// Until the part's own library is reached, the first one listed is shown selected
+							if (docLibSelector.Items.Count == 1)
+							{
+								docLibToSort = docLib;
+							}
 							if(docLibItem.Value == pageBrowser.DocumentLibrary)
 							{  
 								docLibItem.Selected=true;

@@ -7,18 +7,23 @@ using Xunit;
 
 namespace EasyTabParts.Tests
 {
-	// Runs the example on a site of two libraries: Pages (Welcome, News, About, written in that
-	// order) and _catalogs, the site's own files.
+	// Runs the example on a site of two libraries: Pages (Welcome, News, About, then Page4 and on,
+	// written in that order) and _catalogs, the site's own files.
 	public class PageBrowserTests
 	{
 		static string Run(params string[] args)
 		{
+			return Run(3, args);
+		}
+
+		static string Run(int pageCount, params string[] args)
+		{
 			string site = Path.Combine(Path.GetTempPath(), "easytabparts-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(site, "_catalogs"));
 			string[] pages = { "Welcome.aspx", "News.aspx", "About.aspx" };
-			for (int i = 0; i < pages.Length; i++)
+			for (int i = 0; i < pageCount; i++)
 			{
-				string page = Path.Combine(site, "Pages", pages[i]);
+				string page = Path.Combine(site, "Pages", i < pages.Length ? pages[i] : "Page" + (i + 1) + ".aspx");
 				Directory.CreateDirectory(Path.GetDirectoryName(page));
 				File.WriteAllText(page, "");
 				File.SetLastWriteTimeUtc(page, new DateTime(2026, 1, 1).AddMinutes(i));
@@ -77,6 +82,10 @@ namespace EasyTabParts.Tests
 			Assert.Equal(1, Count(links, "CURVIEW.GIF"));
 			Assert.Contains("CURVIEW.GIF);background-repeat:no-repeat;background-position:left center;\"><a href=\"http://localhost/Pages/News.aspx\"", links);
 			Assert.DoesNotContain("class=", links.Substring(links.IndexOf("<table")));
+
+			string ten = Part(Run(10, "Pages/News.aspx", "Pages", "ID", "", "", "links", "vertical", ""));
+			Assert.Equal(new[] { "Welcome", "News", "About", "Page4", "Page5", "Page6", "Page7", "Page8", "Page9", "Page10" },
+				Links(ten).Select(l => l.Split(' ')[0]));
 		}
 
 		[Fact]

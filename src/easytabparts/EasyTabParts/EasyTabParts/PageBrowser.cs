@@ -323,7 +323,7 @@ namespace EasyTabParts
 		{
 			public string BaseName;
 			public string Url;
-			public string SortKey;
+			public object SortKey;
 
 			public int CompareTo(object obj)
 			{
@@ -334,7 +334,7 @@ namespace EasyTabParts
 
 				PageItem op2 = (PageItem) obj;
 
-				return(this.SortKey.CompareTo(op2.SortKey));
+				return(Comparer.Default.Compare(this.SortKey, op2.SortKey));
 			}
 		}
 		
@@ -348,7 +348,7 @@ namespace EasyTabParts
 				SPFile file = pi.File;
 				item.BaseName = pi["BaseName"].ToString();
 				item.Url = file.Url;
-				item.SortKey = pi[SortColumn].ToString();
+				item.SortKey = pi[SortColumn];
 				
 				pageItems.Add(item);
 			}

@@ -170,7 +170,7 @@ namespace EasyTabParts
 				navStyleRBList = new RadioButtonList();
 				navStyleRBList.Items.Add(new ListItem("Links","links"));
 				navStyleRBList.Items.Add(new ListItem("Tabs","tabs"));
-				if((int)pageBrowser.NavStyle == (int)PageBrowser.WPStyle.Links)
+				if(pageBrowser.NavStyle == PageBrowser.WPStyle.Links)
 					navStyleRBList.SelectedIndex = 0;
 				else
 					navStyleRBList.SelectedIndex = 1;
@@ -184,7 +184,7 @@ namespace EasyTabParts
 				navOrientationRBList = new RadioButtonList();
 				navOrientationRBList.Items.Add(new ListItem("Horizontal","horizontal"));
 				navOrientationRBList.Items.Add(new ListItem("Vertical","vertical"));
-				if((int)pageBrowser.NavOrientation == (int)PageBrowser.WPOrientation.Horizontal)
+				if(pageBrowser.NavOrientation == PageBrowser.WPOrientation.Horizontal)
 					navOrientationRBList.SelectedIndex = 0;
 				else
 					navOrientationRBList.SelectedIndex = 1;
